@@ -20,7 +20,7 @@ namespace GameFramework
             GameObjects = new List<SpriteObject>();
         }
 
-        public virtual void UpdateAll(GameTime gameTime)
+        public void UpdateAll(GameTime gameTime)
         {
             foreach (SpriteObject gameObject in GameObjects)
             {
@@ -28,7 +28,7 @@ namespace GameFramework
             }
         }
 
-        public virtual void DrawSprites(GameTime gameTime, SpriteBatch spriteBatch)
+        public void DrawSprites(GameTime gameTime, SpriteBatch spriteBatch)
         {
             foreach (SpriteObject gameObject in GameObjects)
             {

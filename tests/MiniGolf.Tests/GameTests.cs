@@ -44,16 +44,19 @@ namespace MiniGolf.Tests
         {
             _phone.StartHole1();
             _phone.Shoot(220, 860);
-            bool wentDown = false, cameBack = false;
+            float lastVelocityY = 0;
+            int turns = 0;
             for (int i = 0; i < 3000 && !_phone.Ball.IsBallStoped(); ++i)
             {
-                wentDown |= _phone.Ball.VelocityY > 0;
-                cameBack |= wentDown && _phone.Ball.VelocityY < 0;
+                if (_phone.Ball.VelocityY * lastVelocityY < 0) turns++;
+                if (_phone.Ball.VelocityY != 0) lastVelocityY = _phone.Ball.VelocityY;
                 Assert.InRange(_phone.Ball.PositionY, 40 + 12, 760 - 12);
                 _phone.Frame();
             }
-            Assert.True(cameBack);
+            // Down, back up off the bottom wall, and friction stops it a few cells up.
+            Assert.Equal(1, turns);
             Assert.True(_phone.Ball.IsBallStoped());
+            Assert.InRange(_phone.Ball.PositionY, 400, 760 - 12);
         }
 
         [Fact]

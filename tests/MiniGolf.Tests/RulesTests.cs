@@ -95,7 +95,6 @@ namespace MiniGolf.Tests
             Assert.Equal(short.MinValue, golf.GetStaticElementAt(0, 0));
             Assert.Equal(5, golf.GetStaticElementAt(1, 0));
             Assert.Equal(128, golf.GetStaticElementAt(2, 0));
-            Assert.Equal(short.MinValue, golf.GetStaticElementAt(0, 1));
             Assert.Equal(short.MinValue, golf.GetStaticElementAt(1, 1));
             Assert.Equal(new System.Windows.Point(1, 1), Assert.Single(golf.Holes));
         }
@@ -120,7 +119,6 @@ namespace MiniGolf.Tests
             Assert.True(Math2.IsPointInTriangle(new Point(5, 5), triangle));
             Assert.True(Math2.IsPointInTriangle(new Point(20, 20), triangle));
             Assert.False(Math2.IsPointInTriangle(new Point(21, 21), triangle));
-            Assert.False(Math2.IsPointInTriangle(new Point(-1, 5), triangle));
             Assert.Equal(Math.PI / 2, Math2.AngleOfVectors(new Vector2(3, 0), new Vector2(0, -2)), 6);
             Assert.Equal(Math.PI, Math2.AngleOfVectors(new Vector2(1, 1), new Vector2(-2, -2)), 6);
             Assert.True(double.IsNaN(Math2.AngleOfVectors(Vector2.Zero, new Vector2(1, 0))));

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using GameFramework.Map;
 using Microsoft.Phone.Shell;
@@ -105,6 +106,11 @@ namespace MiniGolf.Tests
             Assert.Equal(2, _phone.Scores.TotalShots);
             Assert.Equal(12, ScoresManager.Instance.NumStage);
             Assert.False(_phone.Menu.Visible);
+            PhoneApplicationService.Current.RaiseDeactivated();
+            PhoneApplicationService.Current.RaiseActivated();
+            _phone.Frame();
+            FinalScore finalScore = (FinalScore)typeof(MiniGolfGame).GetField("_finalScore", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_phone.Game);
+            Assert.Equal(2, finalScore.TotalShots);
             _phone.Tap(400, 700);
             Assert.True(_phone.Menu.Visible);
             Assert.Equal(1, ScoresManager.Instance.NumStage);
@@ -155,14 +161,18 @@ namespace MiniGolf.Tests
             _phone.Shoot(220, 860);
             _phone.Frame();
             Vector2 position = _phone.Ball.Position, velocity = _phone.Ball.Velocity;
+            _phone.Scores.TotalShots = 5;
 
             PhoneApplicationService.Current.RaiseDeactivated();
             Assert.Equal(position, PhoneApplicationService.Current.State["ballPos"]);
             Assert.Equal(velocity, PhoneApplicationService.Current.State["ballVel"]);
             Assert.Equal(1, PhoneApplicationService.Current.State["scoresNumStage"]);
             _phone.RollToRest();
+            _phone.Scores.Reset(); // tombstoned: the scores ended with the process
             PhoneApplicationService.Current.RaiseActivated();
 
+            Assert.Equal(1, _phone.Scores.Shots);
+            Assert.Equal(5, _phone.Scores.TotalShots);
             Assert.Equal(position, _phone.Ball.Position);
             Assert.Equal(velocity, _phone.Ball.Velocity);
             _phone.Frame();

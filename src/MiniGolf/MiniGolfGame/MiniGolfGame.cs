@@ -285,7 +285,7 @@ namespace wp7MiniGolf
 
                     //Normalize
                     Vector2 dir = new Vector2(dx, dy);
-                    dir.Normalize();
+                    if (norm > 0) dir.Normalize();
                     dir *= (float)norm;
                     _ball.Acceleration = dir;
 
@@ -439,6 +439,8 @@ namespace wp7MiniGolf
             PhoneApplicationService.Current.State["ballVel"] = _ball.Velocity;
             PhoneApplicationService.Current.State["gameState"] = _gameState;
             PhoneApplicationService.Current.State["scoresNumStage"] = ScoresManager.Instance.NumStage;
+            PhoneApplicationService.Current.State["scoresShots"] = ScoresManager.Instance[currentPlayer].Shots;
+            PhoneApplicationService.Current.State["scoresTotalShots"] = ScoresManager.Instance[currentPlayer].TotalShots;
         }
         private void GameActivated(object sender, ActivatedEventArgs e)
         {
@@ -446,10 +448,13 @@ namespace wp7MiniGolf
             _iniBallVel = (Vector2)PhoneApplicationService.Current.State["ballVel"];
             _gameState = (GameState)PhoneApplicationService.Current.State["gameState"];
             ScoresManager.Instance.NumStage = (int)PhoneApplicationService.Current.State["scoresNumStage"];
+            ScoresManager.Instance[currentPlayer].Shots = (int)PhoneApplicationService.Current.State["scoresShots"];
+            ScoresManager.Instance[currentPlayer].TotalShots = (int)PhoneApplicationService.Current.State["scoresTotalShots"];
 
             _ReActivated = true;
 
             LoadContent();
+            _finalScore.TotalShots = ScoresManager.Instance[currentPlayer].TotalShots;
 
         }
         private void GameLaunching(object sender, LaunchingEventArgs e)

@@ -19,37 +19,7 @@ namespace wp7MiniGolf
         public int TotalShots { get; set; }
 
 
-        private ClicDelegate handler;
-        public event ClicDelegate Clic
-        {
-            add
-            {
-                ClicDelegate _handler = this.handler;
-                ClicDelegate assumed;
-
-                do
-                {
-                    assumed = _handler;
-                    ClicDelegate value2 = (ClicDelegate)Delegate.Combine(assumed, value);
-                    _handler = System.Threading.Interlocked.CompareExchange(ref handler, value2, assumed);
-                }
-
-                while (_handler != assumed);
-            }
-            remove
-            {
-                ClicDelegate _handler = this.handler;
-                ClicDelegate assumed;
-
-                do
-                {
-                    assumed = _handler;
-                    ClicDelegate value2 = (ClicDelegate)Delegate.Remove(assumed, value);
-                    _handler = System.Threading.Interlocked.CompareExchange(ref handler, value2, assumed);
-                }
-                while (_handler != assumed);
-            }
-        }
+        public event ClicDelegate Clic;
 
 
         public FinalScore(SpriteFont font)
@@ -68,7 +38,7 @@ namespace wp7MiniGolf
 
         private void OnClic()
         {
-            if (handler != null) handler(this, "");
+            if (Clic != null) Clic(this, "");
         }
 
 

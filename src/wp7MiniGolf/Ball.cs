@@ -118,30 +118,30 @@ namespace wp7MiniGolf
             DateTime toRet = DateTime.Now;
             switch (element)
             {
-                case 1:
+                case EDGE_TOP:
                     toRet = _lastImpactTime[4];
                     break;
-                case 2:
+                case EDGE_LEFT:
                     toRet = _lastImpactTime[2];
                     break;
                 case 3:
                     break;
-                case 4:
+                case EDGE_BOTTOM:
                     toRet = _lastImpactTime[0];
                     break;
-                case 8:
+                case EDGE_RIGHT:
                     toRet = _lastImpactTime[6];
                     break;
-                case 128:
+                case CORNER_TOP_LEFT:
                     toRet = _lastImpactTime[7];
                     break;
-                case 129:
+                case CORNER_TOP_RIGHT:
                     toRet = _lastImpactTime[1];
                     break;
-                case 384:
+                case CORNER_BOTTOM_RIGHT:
                     toRet = _lastImpactTime[3];
                     break;
-                case 385:
+                case CORNER_BOTTOM_LEFT:
                     toRet = _lastImpactTime[5];
                     break;
             }
@@ -152,30 +152,30 @@ namespace wp7MiniGolf
         {
             switch (element)
             {
-                case 1:
+                case EDGE_TOP:
                     _lastImpactTime[4] = DateTime.Now;
                     break;
-                case 2:
+                case EDGE_LEFT:
                     _lastImpactTime[2] = DateTime.Now;
                     break;
                 case 3:
                     break;
-                case 4:
+                case EDGE_BOTTOM:
                     _lastImpactTime[0] = DateTime.Now;
                     break;
-                case 8:
+                case EDGE_RIGHT:
                     _lastImpactTime[6] = DateTime.Now;
                     break;
-                case 128:
+                case CORNER_TOP_LEFT:
                     _lastImpactTime[7] = DateTime.Now;
                     break;
-                case 129:
+                case CORNER_TOP_RIGHT:
                     _lastImpactTime[1] = DateTime.Now;
                     break;
-                case 384:
+                case CORNER_BOTTOM_RIGHT:
                     _lastImpactTime[3] = DateTime.Now;
                     break;
-                case 385:
+                case CORNER_BOTTOM_LEFT:
                     _lastImpactTime[5] = DateTime.Now;
                     break;
             }

@@ -200,10 +200,10 @@ namespace wp7MiniGolf
                 vel.Normalize();
             }
 
-            double qin = 2;
+            double step = 2;
 
-            float xi = (float)(vel.X * qin);
-            float yi = (float)(vel.Y * qin);
+            float xi = (float)(vel.X * step);
+            float yi = (float)(vel.Y * step);
 
             foreach (Point pBall in permimeterBallPoints)
             {
@@ -393,13 +393,11 @@ namespace wp7MiniGolf
 
         private bool ExistCollision(Point point, short element, float radiusWall)
         {
-            float xl1AcumulativeSpeed = PositionX;
-            float yl1AcumulativeSpeed = PositionY;
+            float xl1 = PositionX;
+            float yl1 = PositionY;
             float xl2 = (point.X + 0.5f) * GolfTileMap.TileMap.TileWidth;
             float yl2 = (point.Y + 0.5f) * GolfTileMap.TileMap.TileHeight;
-            float radiusBall = _radiusBall;
-            float radius2 = radiusWall;
-            float radio = radiusBall + radius2 + 2;
+            float radio = _radiusBall + radiusWall + 2;
             bool flag = false;
 
             if (element == CORNER_TOP_LEFT || element == CORNER_BOTTOM_RIGHT || element == CORNER_TOP_RIGHT || element == CORNER_BOTTOM_LEFT)
@@ -407,7 +405,7 @@ namespace wp7MiniGolf
                 return CornerCollision(point, element, radiusWall, (int)xl2, (int)yl2);
             }
 
-            float ecuacion = ((xl2 - xl1AcumulativeSpeed) * (xl2 - xl1AcumulativeSpeed)) + ((yl2 - yl1AcumulativeSpeed) * (yl2 - yl1AcumulativeSpeed));
+            float ecuacion = ((xl2 - xl1) * (xl2 - xl1)) + ((yl2 - yl1) * (yl2 - yl1));
 
             if (Math.Sqrt(ecuacion) <= radio)
             {
@@ -421,24 +419,24 @@ namespace wp7MiniGolf
                 float t2VelX = 0;
                 float t2VelY = 0;
 
-                float tSqrt = t2VelX * t2VelX - 2 * t2VelX * t1VelX + t1VelX * t1VelX;
-                float tplx = 2 * (xl2 * t2VelX + xl1AcumulativeSpeed * t1VelX - (xl2 * t1VelX + xl1AcumulativeSpeed * t2VelX));
-                float tcx = xl2 * xl2 + xl1AcumulativeSpeed * xl1AcumulativeSpeed - 2 * xl1AcumulativeSpeed * xl2;
+                float tSqrx = t2VelX * t2VelX - 2 * t2VelX * t1VelX + t1VelX * t1VelX;
+                float tplx = 2 * (xl2 * t2VelX + xl1 * t1VelX - (xl2 * t1VelX + xl1 * t2VelX));
+                float tcx = xl2 * xl2 + xl1 * xl1 - 2 * xl1 * xl2;
                 float tSqry = t2VelY * t2VelY - 2 * t2VelY * t1VelY + t1VelY * t1VelY;
-                float tply = 2 * (yl2 * t2VelY + yl1AcumulativeSpeed * t1VelY - (yl2 * t1VelY + yl1AcumulativeSpeed * t2VelY));
-                float tcy = yl2 * yl2 + yl1AcumulativeSpeed * yl1AcumulativeSpeed - 2 * yl1AcumulativeSpeed * yl2;
+                float tply = 2 * (yl2 * t2VelY + yl1 * t1VelY - (yl2 * t1VelY + yl1 * t2VelY));
+                float tcy = yl2 * yl2 + yl1 * yl1 - 2 * yl1 * yl2;
                 float r = radio * radio;
 
-                float A = tSqrt + tSqry;
+                float A = tSqrx + tSqry;
                 float B = tplx + tply;
                 float C = tcx + tcy - r;
 
                 double raiz = Math.Sqrt(B * B - 4 * A * C);
 
-                float toFree = 2 * A;
+                float denominator = 2 * A;
 
-                double t_valor_minimo = (-B + raiz) / toFree;
-                double t_valor_maximo = (-B - raiz) / toFree;
+                double t_valor_minimo = (-B + raiz) / denominator;
+                double t_valor_maximo = (-B - raiz) / denominator;
 
                 if ((t_valor_minimo >= 0 && t_valor_minimo <= 1) || (t_valor_maximo >= 0 && t_valor_maximo <= 1))
                 {
@@ -516,8 +514,8 @@ namespace wp7MiniGolf
 
         private bool CornerCollision(Point point, short element, float radiusWall, int xl2, int yl2)
         {
-            int bsdownSmall = (int)radiusWall / 2;
-            int bsDownMinus = bsdownSmall / 2;
+            int halfWallSize = (int)radiusWall / 2;
+            int quarterWallSize = halfWallSize / 2;
             Rectangle[] blockParts = new Rectangle[5];
             Point[] points = GetPermimeterBallPoints();
             int wallSize = (int)radiusWall;
@@ -558,23 +556,23 @@ namespace wp7MiniGolf
                 if (element == CORNER_TOP_LEFT || element == CORNER_BOTTOM_RIGHT)
                 {
                     blockParts[0] = new Rectangle(point.X * GolfTileMap.TileMap.TileWidth, point.Y * GolfTileMap.TileMap.TileHeight, wallSize, wallSize);
-                    blockParts[1] = new Rectangle(xl2, point.Y * GolfTileMap.TileMap.TileHeight, bsdownSmall, bsdownSmall);
-                    blockParts[2] = new Rectangle(point.X * GolfTileMap.TileMap.TileWidth, yl2, bsdownSmall, bsdownSmall);
-                    blockParts[3] = new Rectangle(xl2 + bsdownSmall, point.Y * GolfTileMap.TileMap.TileHeight, bsDownMinus, bsDownMinus);
-                    blockParts[4] = new Rectangle(point.X * GolfTileMap.TileMap.TileWidth, yl2 + bsdownSmall, bsDownMinus, bsDownMinus);
+                    blockParts[1] = new Rectangle(xl2, point.Y * GolfTileMap.TileMap.TileHeight, halfWallSize, halfWallSize);
+                    blockParts[2] = new Rectangle(point.X * GolfTileMap.TileMap.TileWidth, yl2, halfWallSize, halfWallSize);
+                    blockParts[3] = new Rectangle(xl2 + halfWallSize, point.Y * GolfTileMap.TileMap.TileHeight, quarterWallSize, quarterWallSize);
+                    blockParts[4] = new Rectangle(point.X * GolfTileMap.TileMap.TileWidth, yl2 + halfWallSize, quarterWallSize, quarterWallSize);
 
                     if (element == CORNER_BOTTOM_RIGHT)
                     {
                         blockParts[0].X += wallSize;
                         blockParts[0].Y += wallSize;
-                        blockParts[1].X += bsdownSmall;
-                        blockParts[1].Y += bsdownSmall;
-                        blockParts[2].X += bsdownSmall;
-                        blockParts[2].Y += bsdownSmall;
-                        blockParts[3].X += bsDownMinus;
-                        blockParts[3].Y += bsDownMinus;
-                        blockParts[4].X += bsDownMinus;
-                        blockParts[4].Y += bsDownMinus;
+                        blockParts[1].X += halfWallSize;
+                        blockParts[1].Y += halfWallSize;
+                        blockParts[2].X += halfWallSize;
+                        blockParts[2].Y += halfWallSize;
+                        blockParts[3].X += quarterWallSize;
+                        blockParts[3].Y += quarterWallSize;
+                        blockParts[4].X += quarterWallSize;
+                        blockParts[4].Y += quarterWallSize;
                     }
                     flag = ExistCollision(blockParts);
                     if (!flag)
@@ -585,23 +583,23 @@ namespace wp7MiniGolf
                 else if (element == CORNER_TOP_RIGHT || element == CORNER_BOTTOM_LEFT)
                 {
                     blockParts[0] = new Rectangle(xl2, point.Y * GolfTileMap.TileMap.TileHeight, wallSize, wallSize);
-                    blockParts[1] = new Rectangle(xl2 - bsdownSmall, point.Y * GolfTileMap.TileMap.TileHeight, bsdownSmall, bsdownSmall);
-                    blockParts[2] = new Rectangle(xl2 + bsdownSmall, yl2, bsdownSmall, bsdownSmall);
-                    blockParts[3] = new Rectangle(xl2 - bsdownSmall - bsDownMinus, point.Y * GolfTileMap.TileMap.TileHeight, bsDownMinus, bsDownMinus);
-                    blockParts[4] = new Rectangle(xl2 + bsdownSmall + bsDownMinus, yl2 + bsdownSmall, bsDownMinus, bsDownMinus);                  
+                    blockParts[1] = new Rectangle(xl2 - halfWallSize, point.Y * GolfTileMap.TileMap.TileHeight, halfWallSize, halfWallSize);
+                    blockParts[2] = new Rectangle(xl2 + halfWallSize, yl2, halfWallSize, halfWallSize);
+                    blockParts[3] = new Rectangle(xl2 - halfWallSize - quarterWallSize, point.Y * GolfTileMap.TileMap.TileHeight, quarterWallSize, quarterWallSize);
+                    blockParts[4] = new Rectangle(xl2 + halfWallSize + quarterWallSize, yl2 + halfWallSize, quarterWallSize, quarterWallSize);                  
 
                     if (element == CORNER_BOTTOM_LEFT)
                     {
                         blockParts[0].X -= wallSize;
                         blockParts[0].Y += wallSize;
-                        blockParts[1].X -= bsdownSmall;
-                        blockParts[1].Y += bsdownSmall;
-                        blockParts[2].X -= bsdownSmall;
-                        blockParts[2].Y += bsdownSmall;
-                        blockParts[3].X -= bsDownMinus;
-                        blockParts[3].Y += bsDownMinus;
-                        blockParts[4].X -= bsDownMinus;
-                        blockParts[4].Y += bsDownMinus;
+                        blockParts[1].X -= halfWallSize;
+                        blockParts[1].Y += halfWallSize;
+                        blockParts[2].X -= halfWallSize;
+                        blockParts[2].Y += halfWallSize;
+                        blockParts[3].X -= quarterWallSize;
+                        blockParts[3].Y += quarterWallSize;
+                        blockParts[4].X -= quarterWallSize;
+                        blockParts[4].Y += quarterWallSize;
                     }
                     flag = ExistCollision(blockParts);
                     if (!flag)
@@ -626,9 +624,8 @@ namespace wp7MiniGolf
 
         private bool ExistCollision(Rectangle[] rectanlges)
         {
-            float xl1AcumulativeSpeed = PositionX;
-            float yl1AcumulativeSpeed = PositionY;
-            float radiusBall = _radiusBall;
+            float xl1 = PositionX;
+            float yl1 = PositionY;
             float t1VelX = VelocityX;
             float t1VelY = VelocityY;
             float xl2;
@@ -645,24 +642,24 @@ namespace wp7MiniGolf
                 yl2 = item.Y + size;
                 r2 = (float)Math.Sqrt(item.Width * item.Width * 2)/2;
 
-                float tSqrt = t2VelX * t2VelX - 2 * t2VelX * t1VelX + t1VelX * t1VelX;
-                float tplx = 2 * (xl2 * t2VelX + xl1AcumulativeSpeed * t1VelX - (xl2 * t1VelX + xl1AcumulativeSpeed * t2VelX));
-                float tcx = xl2 * xl2 + xl1AcumulativeSpeed * xl1AcumulativeSpeed - 2 * xl1AcumulativeSpeed * xl2;
+                float tSqrx = t2VelX * t2VelX - 2 * t2VelX * t1VelX + t1VelX * t1VelX;
+                float tplx = 2 * (xl2 * t2VelX + xl1 * t1VelX - (xl2 * t1VelX + xl1 * t2VelX));
+                float tcx = xl2 * xl2 + xl1 * xl1 - 2 * xl1 * xl2;
                 float tSqry = t2VelY * t2VelY - 2 * t2VelY * t1VelY + t1VelY * t1VelY;
-                float tply = 2 * (yl2 * t2VelY + yl1AcumulativeSpeed * t1VelY - (yl2 * t1VelY + yl1AcumulativeSpeed * t2VelY));
-                float tcy = yl2 * yl2 + yl1AcumulativeSpeed * yl1AcumulativeSpeed - 2 * yl1AcumulativeSpeed * yl2;
-                float r = (float)(radiusBall + r2) * (radiusBall + r2);
+                float tply = 2 * (yl2 * t2VelY + yl1 * t1VelY - (yl2 * t1VelY + yl1 * t2VelY));
+                float tcy = yl2 * yl2 + yl1 * yl1 - 2 * yl1 * yl2;
+                float r = (_radiusBall + r2) * (_radiusBall + r2);
 
-                float A = tSqrt + tSqry;
+                float A = tSqrx + tSqry;
                 float B = tplx + tply;
                 float C = tcx + tcy - r;
 
                 double raiz = Math.Sqrt(B * B - 4 * A * C);
 
-                float toFree = 2 * A;
+                float denominator = 2 * A;
 
-                double t_valor_minimo = (-B + raiz) / toFree;
-                double t_valor_maximo = (-B - raiz) / toFree;
+                double t_valor_minimo = (-B + raiz) / denominator;
+                double t_valor_maximo = (-B - raiz) / denominator;
 
                 if ((t_valor_minimo >= 0 && t_valor_minimo < 1) || (t_valor_maximo >= 0 && t_valor_maximo < 1))
                 {
@@ -705,25 +702,24 @@ namespace wp7MiniGolf
             VelocityX += AccelerationX;
             VelocityY += AccelerationY;
             ApplyFriction();
-            List<ElementColition> commonPoints = null;
-            commonPoints = GetCollisionElements();
+            List<ElementColition> collisions = GetCollisionElements();
 
-            int cartasnoNo = 0;
-            int cartasNo = 0;
+            int edgeCount = 0;
+            int cornerCount = 0;
 
-            foreach (ElementColition elColision in commonPoints)
+            foreach (ElementColition elColision in collisions)
             {
                 short col = elColision.Element;
 
                 if (IsaCorner(col))
                 {
-                    cartasNo++;                
+                    cornerCount++;                
                 }
                 else
                 {
-                    cartasnoNo++;
+                    edgeCount++;
                 }
-                if (cartasNo > 1 || (cartasnoNo > 0 && cartasNo > 0)) {
+                if (cornerCount > 1 || (edgeCount > 0 && cornerCount > 0)) {
                     break; 
                 }
                 UpdateDirection(elColision);               
@@ -779,14 +775,14 @@ namespace wp7MiniGolf
 
         private void ApplyFriction()
         {
-            float FRICTION_DEFINITE = FRICTION;
+            float friction = FRICTION;
             if (_flagBounce)
             {
-                FRICTION_DEFINITE += BOUNCE_FRICTION;
+                friction += BOUNCE_FRICTION;
             }
 
-            Vector2 pos = Velocity;
-            pos.Normalize();
+            Vector2 dir = Velocity;
+            dir.Normalize();
 
             //friccion en X
             float xSpeedSign = 1;
@@ -801,9 +797,9 @@ namespace wp7MiniGolf
                 ySpeedSign = -1;
             }
 
-            if ((VelocityX * xSpeedSign) > ((FRICTION_DEFINITE * (pos.X))*xSpeedSign))
+            if ((VelocityX * xSpeedSign) > ((friction * (dir.X))*xSpeedSign))
             {
-                VelocityX += ((FRICTION_DEFINITE * (-pos.X)));
+                VelocityX += ((friction * (-dir.X)));
             }
             else {
                 VelocityX = 0; 
@@ -813,9 +809,9 @@ namespace wp7MiniGolf
                 VelocityX = 0;
             }
 
-            if ((VelocityY * ySpeedSign) > ((FRICTION_DEFINITE * (pos.Y)) * ySpeedSign))
+            if ((VelocityY * ySpeedSign) > ((friction * (dir.Y)) * ySpeedSign))
             {
-                VelocityY += ((FRICTION_DEFINITE * (-pos.Y)));
+                VelocityY += ((friction * (-dir.Y)));
             }
             else {
                 VelocityY = 0; 

@@ -12,12 +12,12 @@ namespace wp7MiniGolf.Map
             Parse(string smap, int numColTiles)
         {
             string[] lines = smap.Split(new string[]{"\r\n"}, StringSplitOptions.RemoveEmptyEntries);
-            int icount = 0; string mapName = ""; short[,] data = null;
+            int row = 0; string mapName = ""; short[,] data = null;
             GameFramework.Map.TileMap tMap;
             Cmds cmd = Cmds.None;
-            Dictionary<string, GameFramework.Map.TileMap> ds = new Dictionary<string, GameFramework.Map.TileMap>();
+            Dictionary<string, GameFramework.Map.TileMap> maps = new Dictionary<string, GameFramework.Map.TileMap>();
 
-            int positionW = 0;
+            int sizeW = 0;
             foreach (string strline in lines)
             {
                 if (strline.Contains("#"))
@@ -27,59 +27,59 @@ namespace wp7MiniGolf.Map
                         cmd = Cmds.None;
                         string[] strmap = strline.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries);
                         mapName = strmap[0].Substring("#NewMap=".Length);
-                        positionW = int.Parse(strmap[1].Substring("SizeW=".Length));
-                        int positionH = int.Parse(strmap[2].Substring("SizeH=".Length));
-                        int iw = int.Parse(strmap[3].Substring("TileW=".Length));
+                        sizeW = int.Parse(strmap[1].Substring("SizeW=".Length));
+                        int sizeH = int.Parse(strmap[2].Substring("SizeH=".Length));
+                        int tileW = int.Parse(strmap[3].Substring("TileW=".Length));
                         string tileHeightPart = strmap.Length > 4 ? strmap[4] : strmap[3];
-                        int ih = int.Parse(tileHeightPart.Substring("TileH=".Length));
+                        int tileH = int.Parse(tileHeightPart.Substring("TileH=".Length));
                         tMap = new GameFramework.Map.TileMap(numColTiles)
                         {
                             Name = mapName,
-                            ColumsWidth = positionW,
-                            RowsHeight = positionH,
-                            TileWidth = iw,
-                            TileHeight = ih
+                            ColumsWidth = sizeW,
+                            RowsHeight = sizeH,
+                            TileWidth = tileW,
+                            TileHeight = tileH
                         };
 
-                        ds[tMap.Name] = tMap;
+                        maps[tMap.Name] = tMap;
                         data = new short[tMap.ColumsWidth, tMap.RowsHeight];
                     }
                     else if (strline.Contains("#Tiles"))
                     {
                         cmd = Cmds.Tiles;
-                        icount = 0;
+                        row = 0;
                     }
                     else if (strline.Contains("#Objects"))
                     {
                         cmd = Cmds.Object;
-                        icount = 0;
+                        row = 0;
                     }
 
                 }
                 else if (strline.Length > 0 && data != null)
                 {
-                    string[] strnames = strline.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    for (int position = 0; position < data.GetLength(0); position++)
+                    string[] cells = strline.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
+                    for (int column = 0; column < data.GetLength(0); column++)
                     {
-                        data[position, icount] = short.Parse(strnames[position]);
+                        data[column, row] = short.Parse(cells[column]);
                     }
-                    icount++;
+                    row++;
 
-                    if (icount >= data.GetLength(1))
+                    if (row >= data.GetLength(1))
                     {
                         if (cmd == Cmds.Tiles)
                         {
-                            ds[mapName].Tiles = (short[,])data.Clone();
+                            maps[mapName].Tiles = (short[,])data.Clone();
                         }
                         else if (cmd == Cmds.Object)
                         {
-                            ds[mapName].Objects = (short[,])data.Clone();
+                            maps[mapName].Objects = (short[,])data.Clone();
                         }
                     }
                 }
 
             }
-            return ds;
+            return maps;
         }
 
         

@@ -279,7 +279,7 @@ namespace wp7MiniGolf
 
                     //Apply Velocity Modifier by Line Lenght
                     double norm = Math.Sqrt(dx * dx + dy * dy);
-                    norm /= (double)(_map.TileWidth);
+                    norm /= _map.TileWidth;
                     //limit velocity
                     norm = Math.Min(norm, 15);
 

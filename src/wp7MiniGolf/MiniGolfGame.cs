@@ -177,6 +177,7 @@ namespace wp7MiniGolf
 
             //End Score Menu
             _finalScore = new FinalScore(Fonts["MenuFont"]);
+            _finalScore.TotalShots = ScoresManager.Instance[currentPlayer].TotalShots;
             _finalScore.Clic += new ClicDelegate(_finalScore_Clic);
         }
 
@@ -454,7 +455,6 @@ namespace wp7MiniGolf
             _ReActivated = true;
 
             LoadContent();
-            _finalScore.TotalShots = ScoresManager.Instance[currentPlayer].TotalShots;
 
         }
         private void GameLaunching(object sender, LaunchingEventArgs e)
